@@ -30,38 +30,38 @@ def load(path):
 
 def answer(nodes, line):
     try:
-        command, node, *args = line.split()
-        n, a = nodes[int(node)], [int(arg) for arg in args]
-        if command == "DO" and 1 <= a[0] <= 32:
-            bit = 1 << (a[0] - 1)
-            n["do"] = n["do"] | bit if a[1] else n["do"] & ~bit
+        command, number, *values = line.split()
+        node, args = nodes[int(number)], [int(value) for value in values]
+        if command == "DO" and 1 <= args[0] <= 32:
+            bit = 1 << (args[0] - 1)
+            node["do"] = node["do"] | bit if args[1] else node["do"] & ~bit
             return "OK"
         if command == "DOALL":
-            n["do"] = a[0]
+            node["do"] = args[0]
             return "OK"
         if command == "GETDOALL":
-            return f"OK {n['do']}"
+            return f"OK {node['do']}"
         if command == "DIALL":
-            return f"OK {n['di']}"
+            return f"OK {node['di']}"
         if command == "MODELID":
-            return f"OK {n['model']} {n['id']}"
+            return f"OK {node['model']} {node['id']}"
         if command == "AIALL":
-            return "OK " + " ".join(map(str, n["ai"]))
-        channel = a[0]
-        if not 0 <= channel < len(n["ai"]):
+            return "OK " + " ".join(map(str, node["ai"]))
+        channel = args[0]
+        if not 0 <= channel < len(node["ai"]):
             return "NG"
         if command == "AI":
-            return f"OK {n['ai'][channel]}"
+            return f"OK {node['ai'][channel]}"
         if command == "SETAIRANGE":
-            n["range"][channel] = a[1]
+            node["range"][channel] = args[1]
             return "OK"
         if command == "GETAIRANGE":
-            return f"OK {n['range'][channel]}"
+            return f"OK {node['range'][channel]}"
         if command == "SETTC":
-            n["tc"][channel] = a[1:5]
+            node["tc"][channel] = args[1:5]
             return "OK"
         if command == "GETTC":
-            return "OK " + " ".join(map(str, n["tc"][channel]))
+            return "OK " + " ".join(map(str, node["tc"][channel]))
     except (KeyError, IndexError, ValueError):
         pass
     return "NG"
