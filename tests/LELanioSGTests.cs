@@ -91,6 +91,9 @@ namespace FENBERIO.Tests
             var output = Run("2\n3\n4\n6\n4\n");
             Assert.Contains("現在のDIの10進数数字（LSBからDI1、DI2…） : 6\n", output);
             Assert.EndsWith("終了します\n", output);
+            // At the end of input the node menu and then the main menu end as 6 and 4 do.
+            output = Run("2\n3\n4\n");
+            Assert.EndsWith("選択してください : 終了します\n1. LAN接続ゲートウェイを使用する\n2. USB接続ゲートウェイを使用する\n3. 通信タイムアウト時間を変更する\n4. 終了\n選択してください : 終了します\n", output);
         }
 
         [Fact]

@@ -3,8 +3,8 @@ namespace LELanioSG_LIB_sampleCsharp
     internal class Program
     {
         /// <summary>
-        /// Top-level menu loop; it only exits through option 4, and a failed connect or bad input
-        /// returns to this menu rather than ending the program.
+        /// Top-level menu loop; it only exits through option 4 or the end of input, and a failed
+        /// connect or bad input returns to this menu rather than ending the program.
         /// </summary>
         private static void Main()
         {
@@ -16,7 +16,7 @@ namespace LELanioSG_LIB_sampleCsharp
                 System.Console.WriteLine("4. 終了");
                 System.Console.Write("選択してください : ");
                 var console = System.Console.ReadLine();
-                if (console == "4")
+                if (console == "4" || console == null)
                 {
                     System.Console.WriteLine("終了します");
                     return;
@@ -127,7 +127,7 @@ namespace LELanioSG_LIB_sampleCsharp
                 System.Console.WriteLine("6. 終了");
                 System.Console.Write("選択してください : ");
                 var console = System.Console.ReadLine();
-                if (console == "6")
+                if (console == "6" || console == null)
                 {
                     System.Console.WriteLine("終了します");
                     return;
