@@ -141,14 +141,14 @@ int LELanioSG_GetModelId(int node, int *model, int *id)
     return ask("MODELID %d\n", node) && take(2, model, id);
 }
 
-int LELanioSG_DO(int handle, int pio, int active)
+int LELanioSG_DO(int node, int pio, int active)
 {
-    return ask("DO %d %d %d\n", handle, pio, active != 0);
+    return ask("DO %d %d %d\n", node, pio, active != 0);
 }
 
-int LELanioSG_DOall(int handle, int piobit)
+int LELanioSG_DOall(int node, int piobit)
 {
-    return ask("DOALL %d %d\n", handle, piobit);
+    return ask("DOALL %d %d\n", node, piobit);
 }
 
 int LELanioSG_GetDOall(int node, int *signal)

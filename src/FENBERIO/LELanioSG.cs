@@ -51,20 +51,20 @@ namespace FENBERIO
         /// <summary>
         /// 指定したPIO番号の出力を上昇・下降させます。
         /// </summary>
-        /// <param name="handle">出力を行う対象ゲートウェイを指定</param>
+        /// <param name="node">出力を行う対象ゲートウェイを指定</param>
         /// <param name="pio">DO出力の番号</param>
         /// <param name="active">1ならDO出力上昇。0なら下降。</param>
         /// <returns>関数が正常に完了すれば1を返す</returns>
         [DllImport("LELanioSG_LIB.dll", EntryPoint = "LELanioSG_DO")]
-        public static extern int DO(int handle, int pio, int active);
+        public static extern int DO(int node, int pio, int active);
         /// <summary>
         /// 複数のDOを一括で出力させます。
         /// </summary>
-        /// <param name="handle">出力を行う対象ゲートウェイを指定</param>
+        /// <param name="node">出力を行う対象ゲートウェイを指定</param>
         /// <param name="piobit">10進数整数を2進数に変換。1の位から順推移してDO1、DO2…<br></br><br> 出力にしたいDOは１「ON」、出力しないのは０を入力</br></param>
         /// <returns>関数が正常に完了すれば1を返す</returns>
         [DllImport("LELanioSG_LIB.dll", EntryPoint = "LELanioSG_DOall")]
-        public static extern int DOall(int handle, int piobit);
+        public static extern int DOall(int node, int piobit);
         /// <summary>
         /// 現在の複数DO出力状態を取得します。
         /// </summary>
