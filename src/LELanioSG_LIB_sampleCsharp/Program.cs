@@ -15,13 +15,13 @@ namespace LELanioSG_LIB_sampleCsharp
                 System.Console.WriteLine("3. 通信タイムアウト時間を変更する");
                 System.Console.WriteLine("4. 終了");
                 System.Console.Write("選択してください : ");
-                var console = System.Console.ReadLine();
-                if (console == "4" || console == null)
+                var choice = System.Console.ReadLine();
+                if (choice == "4" || choice == null)
                 {
                     System.Console.WriteLine("終了します");
                     return;
                 }
-                else if (console == "1")
+                else if (choice == "1")
                 {
                     System.Console.Write("接続先アドレスを入力してください : ");
                     var address = System.Console.ReadLine();
@@ -52,7 +52,7 @@ namespace LELanioSG_LIB_sampleCsharp
                         }
                     }
                 }
-                else if (console == "2")
+                else if (choice == "2")
                 {
                     System.Console.Write("接続先COMポート番号を入力してください : ");
                     var comstr = System.Console.ReadLine();
@@ -74,7 +74,7 @@ namespace LELanioSG_LIB_sampleCsharp
                         }
                     }
                 }
-                else if (console == "3")
+                else if (choice == "3")
                 {
                     System.Console.Write("タイムアウト時間を入力してください(5-120 sec) : ");
                     var timeoutstr = System.Console.ReadLine();
@@ -126,13 +126,13 @@ namespace LELanioSG_LIB_sampleCsharp
                 System.Console.WriteLine("5. アナログ入力");
                 System.Console.WriteLine("6. 終了");
                 System.Console.Write("選択してください : ");
-                var console = System.Console.ReadLine();
-                if (console == "6" || console == null)
+                var choice = System.Console.ReadLine();
+                if (choice == "6" || choice == null)
                 {
                     System.Console.WriteLine("終了します");
                     return;
                 }
-                else if (console == "1")
+                else if (choice == "1")
                 {
                     System.Console.Write("通信先ノード番号を入力してください : ");
                     var nodestr = System.Console.ReadLine();
@@ -146,7 +146,7 @@ namespace LELanioSG_LIB_sampleCsharp
                     }
                     reqnode = node;
                 }
-                else if (console == "2")
+                else if (choice == "2")
                 {
                     System.Console.Write("DO出力を10進数数字で入力してください（LSBからDO1、DO2…） : ");
                     var doallstr = System.Console.ReadLine();
@@ -167,7 +167,7 @@ namespace LELanioSG_LIB_sampleCsharp
                         System.Console.WriteLine("エラー : " + FENBERIO.LELanioSG.GetLastError());
                     }
                 }
-                else if (console == "3")
+                else if (choice == "3")
                 {
                     var doall = 0;
                     if (FENBERIO.LELanioSG.GetDOall(reqnode, ref doall) == 1)
@@ -181,7 +181,7 @@ namespace LELanioSG_LIB_sampleCsharp
                         System.Console.WriteLine("エラー : " + FENBERIO.LELanioSG.GetLastError());
                     }
                 }
-                else if (console == "4")
+                else if (choice == "4")
                 {
                     var diall = 0;
                     if (FENBERIO.LELanioSG.DIall(reqnode, ref diall) == 1)
@@ -193,7 +193,7 @@ namespace LELanioSG_LIB_sampleCsharp
                         System.Console.WriteLine("エラー : " + FENBERIO.LELanioSG.GetLastError());
                     }
                 }
-                else if (console == "5")
+                else if (choice == "5")
                 {
                     // AI channels are numbered from zero, so AI1 is 0 and AI2 is 1.
                     System.Console.Write("取得するAI番号を入力してください（AI1 = 0 / AI2 = 1 ...） : ");
